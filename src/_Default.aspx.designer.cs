@@ -1,0 +1,8 @@
+namespace LicenseManage
+{
+
+    public partial class _Default
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
