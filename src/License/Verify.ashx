@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="Verify.ashx.cs" Class="LicenseManage.License.Verify" %>

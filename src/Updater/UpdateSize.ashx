@@ -1,0 +1,1 @@
+<%@ WebHandler Language="C#" CodeBehind="UpdateSize.ashx.cs" Class="LicenseManage.Updater.UpdateSize" %>
