@@ -1,8 +1,9 @@
 #!/usr/bin/env bash
-# Starts the program the README's way checks each job over HTTP, stops it.
+# Starts the program the README's way on a new database holding tests/data.sql, checks each job over HTTP, stops it.
 cd "$(dirname "$0")/.."
-setsid ./start.sh > /dev/null 2>&1 &
-trap 'kill -- -$!; rm -rf src/AutoUpdater' EXIT
+export DB=$(mktemp -u) SEED=tests/data.sql
+setsid ./start.sh > "$DB.log" 2>&1 &
+trap 'kill -- -$!; rm -rf "$DB" "$DB.log" src/AutoUpdater' EXIT
 url=http://127.0.0.1:8080
 pass=0 fail=0
 check() # name, path, a pattern of the answer (msg URL-decoded) and its HTTP status
@@ -18,6 +19,17 @@ check "no update folder" Updater/UpdateSize.ashx 'Size="0"'
 mkdir src/AutoUpdater && head -c 100 /dev/zero > src/AutoUpdater/a.dll && head -c 23 /dev/zero > src/AutoUpdater/b.exe
 head -c 50 /dev/zero > src/AutoUpdater/AutoUpdater.xml
 check "update size without AutoUpdater.xml" Updater/UpdateSize.ashx 'Size="123"'
+
+v=License/Verify.ashx
+check "ssq unknown machine" "$v?tp=ssq&pid=PC-NEW" '"result":"0","msg":"没有激活!"'
+check "sy grants a trial" "$v?tp=sy&pid=PC-001" '"result":"1","msg":"激活成功!"'
+check "sy only once" "$v?tp=sy&pid=PC-001" '"result":"-1","msg":"您的一次试用权限已经使用了'
+check "ssq trial" "$v?tp=ssq&pid=PC-001" '"result":"1","msg":"试用版已激活!","no":"'
+check "ssq expired trial" "$v?tp=ssq&pid=PC-OLD" '"msg":"试用版已过期!","no":"TRIAL-OLD","valid":"1"'
+for pc in PC-A PC-B PC-C; do check "jh on $pc" "$v?tp=jh&no=PAID-0001&pid=$pc" '"result":"1","msg":"激活成功!"'; done
+check "jh not on a fourth machine" "$v?tp=jh&no=PAID-0001&pid=PC-D" '"result":"-1","msg":"序列号使用次数达到限制'
+check "ssq purchased" "$v?tp=ssq&pid=PC-A" '"msg":"已激活!","no":"PAID-0001","valid":"1","tp":"1"'
+check "jh unknown serial" "$v?tp=jh&no=NO-SUCH&pid=PC-A" '"result":"-1","msg":"非法序列号!"'
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]
