@@ -30,6 +30,10 @@ for pc in PC-A PC-B PC-C; do check "jh on $pc" "$v?tp=jh&no=PAID-0001&pid=$pc" '
 check "jh not on a fourth machine" "$v?tp=jh&no=PAID-0001&pid=PC-D" '"result":"-1","msg":"序列号使用次数达到限制'
 check "ssq purchased" "$v?tp=ssq&pid=PC-A" '"msg":"已激活!","no":"PAID-0001","valid":"1","tp":"1"'
 check "jh unknown serial" "$v?tp=jh&no=NO-SUCH&pid=PC-A" '"result":"-1","msg":"非法序列号!"'
+no=$(curl -s "$url/$v?tp=ssq&pid=PC-001" | sed 's/.*"no":"\([^"]*\)".*/\1/')
+check "del withdraws the trial" "$v?tp=del&no=$no&pid=PC-001" '"result":"1","msg":"操作成功!"'
+check "ssq after del" "$v?tp=ssq&pid=PC-001" '"result":"0"'
+check "del unknown serial" "$v?tp=del&no=NO-SUCH&pid=PC-001" '"result":"-1","msg":"操作失败!"'
 
 echo "$pass passed, $fail failed"
 [ $fail = 0 ]

@@ -112,9 +112,9 @@ namespace LicenseManage.License
             DbHelperSQL.connectionString = System.Configuration.ConfigurationSettings.AppSettings["ConnectionString"];
             SqlParameter[] p = new SqlParameter[]{
                 new SqlParameter("@LincenseNo",SqlDbType.VarChar,100),new SqlParameter("@lincenseid",SqlDbType.Int),
-                new SqlParameter("@proid",SqlDbType.Int)};
+                new SqlParameter("@proid",SqlDbType.VarChar,500)};
             p[0].Value = context.Request["no"];
-            p[1].Value = HttpUtility.UrlDecode(context.Request["pid"]);
+            p[2].Value = HttpUtility.UrlDecode(context.Request["pid"]);
             string result = "";
             if (DbHelperSQL.ExecuteSql("update  LincenseList set isdelete = 1 where LincenseNo=@LincenseNo and LincenseType=0", p) > 0)
                 result = string.Format("{{\"result\":\"1\",\"msg\":\"{0}\"}}", HttpUtility.UrlEncode("操作成功!"));
