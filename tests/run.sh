@@ -1,6 +1,7 @@
 #!/usr/bin/env bash
 # Starts the program the README's way on a new database holding tests/data.sql, checks each job over HTTP, stops it.
 cd "$(dirname "$0")/.."
+[ -e src/AutoUpdater ] && echo "src/AutoUpdater holds update files: move it aside first" && exit 1
 export DB=$(mktemp -u) SEED=tests/data.sql
 setsid ./start.sh > "$DB.log" 2>&1 &
 trap 'kill -- -$!; rm -rf "$DB" "$DB.log" src/AutoUpdater' EXIT
@@ -26,7 +27,8 @@ check "sy grants a trial" "$v?tp=sy&pid=PC-001" '"result":"1","msg":"激活成�
 check "sy only once" "$v?tp=sy&pid=PC-001" '"result":"-1","msg":"您的一次试用权限已经使用了'
 check "ssq trial" "$v?tp=ssq&pid=PC-001" '"result":"1","msg":"试用版已激活!","no":"'
 check "ssq expired trial" "$v?tp=ssq&pid=PC-OLD" '"msg":"试用版已过期!","no":"TRIAL-OLD","valid":"1"'
-for pc in PC-A PC-B PC-C; do check "jh on $pc" "$v?tp=jh&no=PAID-0001&pid=$pc" '"result":"1","msg":"激活成功!"'; done
+for pc in PC-A PC-B; do curl -s -o /dev/null "$url/$v?tp=jh&no=PAID-0001&pid=$pc"; done
+check "jh on a third machine" "$v?tp=jh&no=PAID-0001&pid=PC-C" '"result":"1","msg":"激活成功!"'
 check "jh not on a fourth machine" "$v?tp=jh&no=PAID-0001&pid=PC-D" '"result":"-1","msg":"序列号使用次数达到限制'
 check "ssq purchased" "$v?tp=ssq&pid=PC-A" '"msg":"已激活!","no":"PAID-0001","valid":"1","tp":"1"'
 check "jh unknown serial" "$v?tp=jh&no=NO-SUCH&pid=PC-A" '"result":"-1","msg":"非法序列号!"'

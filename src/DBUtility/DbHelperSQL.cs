@@ -11,50 +11,41 @@ namespace DBUtility
 
         public static DataSet Query(string SQLString, params SqlParameter[] cmdParms)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
-            using (SqlCommand cmd = PrepareCommand(connection, SQLString, cmdParms))
+            return Execute(SQLString, cmdParms, cmd =>
             {
                 DataSet ds = new DataSet();
                 new SqlDataAdapter(cmd).Fill(ds);
-                cmd.Parameters.Clear();
                 return ds;
-            }
+            });
         }
 
         public static object GetSingle(string SQLString, params SqlParameter[] cmdParms)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
-            using (SqlCommand cmd = PrepareCommand(connection, SQLString, cmdParms))
-            {
-                object obj = cmd.ExecuteScalar();
-                cmd.Parameters.Clear();
-                return obj;
-            }
+            return Execute(SQLString, cmdParms, cmd => cmd.ExecuteScalar());
         }
 
         public static int ExecuteSql(string SQLString, params SqlParameter[] cmdParms)
         {
-            using (SqlConnection connection = new SqlConnection(connectionString))
-            using (SqlCommand cmd = PrepareCommand(connection, SQLString, cmdParms))
-            {
-                int rows = cmd.ExecuteNonQuery();
-                cmd.Parameters.Clear();
-                return rows;
-            }
+            return Execute(SQLString, cmdParms, cmd => cmd.ExecuteNonQuery());
         }
 
-        /// <summary>打开连接，未赋值的参数作为 NULL 传给数据库</summary>
-        private static SqlCommand PrepareCommand(SqlConnection conn, string cmdText, SqlParameter[] cmdParms)
+        /// <summary>打开连接执行命令，未赋值的参数作为 NULL 传给数据库，执行后释放参数</summary>
+        private static T Execute<T>(string SQLString, SqlParameter[] cmdParms, Func<SqlCommand, T> run)
         {
-            conn.Open();
-            SqlCommand cmd = new SqlCommand(cmdText, conn);
-            foreach (SqlParameter parm in cmdParms)
+            using (SqlConnection connection = new SqlConnection(connectionString))
+            using (SqlCommand cmd = new SqlCommand(SQLString, connection))
             {
-                if (parm.Value == null)
-                    parm.Value = DBNull.Value;
-                cmd.Parameters.Add(parm);
+                connection.Open();
+                foreach (SqlParameter parm in cmdParms)
+                {
+                    if (parm.Value == null)
+                        parm.Value = DBNull.Value;
+                    cmd.Parameters.Add(parm);
+                }
+                T result = run(cmd);
+                cmd.Parameters.Clear();
+                return result;
             }
-            return cmd;
         }
     }
 }
